@@ -38,11 +38,16 @@ public class ToolTests : IAsyncLifetime
 
     private HttpClient Client() => Host().CreateClient();
 
-    private async Task<JsonElement> Call(string tool, object parameters)
+    private Task<HttpResponseMessage> Post(string tool, object parameters)
     {
         var client = Client();
         client.DefaultRequestHeaders.Add("Authorization", "Bearer test-token");
-        var response = await client.PostAsJsonAsync($"/tools/{tool}", new { parameters });
+        return client.PostAsJsonAsync($"/tools/{tool}", new { parameters });
+    }
+
+    private async Task<JsonElement> Call(string tool, object parameters)
+    {
+        var response = await Post(tool, parameters);
         response.EnsureSuccessStatusCode();
         return await response.Content.ReadFromJsonAsync<JsonElement>();
     }
@@ -113,10 +118,7 @@ public class ToolTests : IAsyncLifetime
     [Fact]
     public async Task Describe_without_a_name_answers_400()
     {
-        var client = Client();
-        client.DefaultRequestHeaders.Add("Authorization", "Bearer test-token");
-
-        var response = await client.PostAsJsonAsync("/tools/describe-api-request", new { parameters = new { RequestConfigName = "" } });
+        var response = await Post("describe-api-request", new { RequestConfigName = "" });
 
         Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
     }
