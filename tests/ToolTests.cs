@@ -128,6 +128,8 @@ public class ToolTests : IAsyncLifetime
     [InlineData("Get order", """{"orderId":"7"}""", "GET /orders/7?fields=id&fields=total key=example-key ")]
     // A key present with null sends null, not the test value; unknown keys are ignored.
     [InlineData("Get order", """{"fields":null,"other":"x"}""", "GET /orders/42 key=example-key ")]
+    // A non-editable property keeps its test value whatever the caller sends.
+    [InlineData("Get order", """{"X-Api-Key":"other"}""", "GET /orders/42?fields=id&fields=total key=example-key ")]
     [InlineData("Create order", """{"customer":"ann"}""", """POST /orders key= {"items":["apple","pear"],"customer":"ann","note":null}""")]
     public async Task Execute_sends_given_and_test_values_in_their_places(string name, string values, string expected)
     {

@@ -15,7 +15,7 @@ public class ExecuteRequestParameters
     /// <summary>
     /// Keys are looked up by each property's placeholder. A missing key falls back to that
     /// property's configured test value, while a key that is present with a null value passes null,
-    /// not the test value. Keys that match no placeholder are ignored.
+    /// not the test value. Keys that match no editable placeholder are ignored.
     /// </summary>
     [Required]
     [Description("A dictionary mapping each parameter placeholder to its value. Call describe-api-request to see which placeholders the chosen request requires, then ask the user to supply a value for each one. Never infer or assume parameter values — always ask the user explicitly.")]

@@ -105,14 +105,14 @@ public class ApiConnectorTools(
         var mappingId = await requestConfigService.GetMappingIdRestAsync(config.Id);
         var properties = await propertyService.GetPropertiesByMappingIdRestAsync(mappingId);
 
-        // Every mapped property is sent, editable or not. Each value comes from the user's
-        // dictionary when its placeholder is a key, and otherwise from the configured test value.
-        // For example, with properties id (test 7) and q (test x) and Parameters {q: abc}, the
-        // call sends id 7 and q abc.
+        // Every mapped property is sent, editable or not. An editable property's value comes from
+        // the user's dictionary when its placeholder is a key; otherwise, and always for a
+        // non-editable property, it is the configured test value. For example, with editable
+        // properties id (test 7) and q (test x) and Parameters {q: abc}, the call sends id 7 and q abc.
         var requestProperties = properties.Select(p => new RequestProperty
         {
             Placeholder = p.Placeholder,
-            Value = parameters.Parameters.TryGetValue(p.Placeholder, out var val) ? val : p.TestValue,
+            Value = p.IsEditable && parameters.Parameters.TryGetValue(p.Placeholder, out var val) ? val : p.TestValue,
             IsIncluded = p.IsIncluded,
             IsCollection = p.IsCollection,
             IsNullable = p.IsNullable,
